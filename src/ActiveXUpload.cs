@@ -15,7 +15,7 @@ namespace ActiveXLibrary
     {
         #region IObjectSafety 成员
         private const string _IID_IDispatch = "{00020400-0000-0000-C000-000000000046}";
-        private const string _IID_IDispatchEx = "{a6ef9860-c720-11d0-9337-00a0c90dcaa9}";
+        private const string _IID_IDispatchEx = "{A6EF9860-C720-11D0-9337-00A0C90DCAA9}";
         private const string _IID_IPersistStorage = "{0000010A-0000-0000-C000-000000000046}";
         private const string _IID_IPersistStream = "{00000109-0000-0000-C000-000000000046}";
         private const string _IID_IPersistPropertyBag = "{37D84F60-42CB-11CE-8135-00AA004BB851}";
@@ -37,7 +37,7 @@ namespace ActiveXLibrary
         public int GetInterfaceSafetyOptions(ref Guid riid, ref int pdwSupportedOptions, ref int pdwEnabledOptions)
         {
             int hr = E_FAIL;
-            string strGuid = riid.ToString("B");
+            string strGuid = riid.ToString("B").ToUpperInvariant();
 
             pdwSupportedOptions = INTERFACESAFE_FOR_UNTRUSTED_CALLER | INTERFACESAFE_FOR_UNTRUSTED_DATA;
 
@@ -80,7 +80,7 @@ namespace ActiveXLibrary
         public int SetInterfaceSafetyOptions(ref Guid riid, int dwOptionSetMask, int dwEnabledOptions)
         {
             int hr = E_FAIL;
-            string strGuid = riid.ToString("B");
+            string strGuid = riid.ToString("B").ToUpperInvariant();
 
             switch (strGuid)
             {
@@ -340,25 +340,25 @@ namespace ActiveXLibrary
         {
             switch (m.Msg)
             {
-                case UploadCore.WM_UPDATE_PROGRESS:
+                case UploadCore.Custom_UpdateProgress:
                     {
                         UploadCore.UpdateProgressStruct UpdateProgressStructObject = (UploadCore.UpdateProgressStruct)Marshal.PtrToStructure(m.LParam, typeof(UploadCore.UpdateProgressStruct));
                         CallJS(string.Format("ActiveXJS.UploadObject.UpdateItemProgress('{0}','{1}','{2}')", UpdateProgressStructObject.OperationID, UpdateProgressStructObject.ItemID, UpdateProgressStructObject.ProgressValue.ToString("0.00")));
                         break;
                     }
-                case UploadCore.WM_UPDATE_REMAINTIME:
+                case UploadCore.Custom_UpdateRemainTime:
                     {
                         UploadCore.UpdateRemainTimeStruct UpdateRemainTimeStructObject = (UploadCore.UpdateRemainTimeStruct)Marshal.PtrToStructure(m.LParam, typeof(UploadCore.UpdateRemainTimeStruct));
                         CallJS(string.Format("ActiveXJS.UploadObject.UpdateItemRemainTime('{0}','{1}','{2}')", UpdateRemainTimeStructObject.OperationID, UpdateRemainTimeStructObject.ItemID, UpdateRemainTimeStructObject.RemainTime));
                         break;
                     }
-                case UploadCore.WM_UPDATE_MESSAGE:
+                case UploadCore.Custom_UpdateMessage:
                     {
                         UploadCore.UpdateMessageStruct UpdateMessageStructObject = (UploadCore.UpdateMessageStruct)Marshal.PtrToStructure(m.LParam, typeof(UploadCore.UpdateMessageStruct));
                         CallJS(string.Format("ActiveXJS.UploadObject.UpdateItemMessage('{0}','{1}','{2}')", UpdateMessageStructObject.OperationID, UpdateMessageStructObject.ItemID, EscapeJS(UpdateMessageStructObject.Message)));
                         break;
                     }
-                case UploadCore.WM_UPDATE_FINISH:
+                case UploadCore.Custom_UpdateFinish:
                     {
                         UploadCore.UpdateMessageStruct UpdateMessageStructObject = (UploadCore.UpdateMessageStruct)Marshal.PtrToStructure(m.LParam, typeof(UploadCore.UpdateMessageStruct));
                         CallJS(string.Format("ActiveXJS.UploadObject.UpdateItemFinish('{0}','{1}')", UpdateMessageStructObject.OperationID, UpdateMessageStructObject.ItemID));

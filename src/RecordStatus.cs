@@ -1,0 +1,12 @@
+namespace ActiveXLibrary
+{
+    /// <summary>
+    /// 录音状态
+    /// </summary>
+    public enum RecordStatus
+    {
+        Record,
+        Pause,
+        Close
+    }
+}
