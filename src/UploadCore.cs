@@ -78,7 +78,6 @@ namespace ActiveXLibrary
             {
                 _ItemQueue = new ItemQueue();
                 _ItemQueue.OperationID = _OperationQueue.OperationID;
-                _ItemQueue.ActiveXHandle = Handle;
                 _ItemQueue.ItemID = ItemID;
                 _ItemQueue.LocalFilePath = Path.GetDirectoryName(FileFullName);
                 _ItemQueue.LocalFileName = Path.GetFileName(FileFullName);
@@ -108,6 +107,7 @@ namespace ActiveXLibrary
                 _OperationQueue.ItemQueueList.Add(_ItemQueue);
                 SaveHistoryFile();
             }
+            _ItemQueue.ActiveXHandle = Handle;
             if (_ItemQueue.Status == UploadStatus.Cancel || _ItemQueue.Status == UploadStatus.Failed || _ItemQueue.Status == UploadStatus.Finish||_ItemQueue.Status==UploadStatus.Suspend)
                 return;
 

@@ -8,7 +8,9 @@
  *   going down (C and the four arrows) is handed to the hook procedure on the thread that
  *   installed the hook, through its message loop (Control.BeginInvoke), never from the
  *   polling thread.
- * Mono's embedding API is exported by the mono executable that loads this library.
+ * Mono's embedding API is exported by the mono executable that loads this library; each
+ * call into it is made inside mono_threads_attach_coop/detach_coop, as Mono's hybrid
+ * suspend needs for code that P/Invoke or a native thread runs.
  */
 #include <pthread.h>
 #include <stdint.h>
@@ -19,7 +21,8 @@
 
 typedef struct _Mono Mono;
 extern Mono *mono_get_root_domain(void);
-extern Mono *mono_thread_attach(Mono *domain);
+extern void *mono_threads_attach_coop(Mono *domain, void **dummy);
+extern void mono_threads_detach_coop(void *cookie, void **dummy);
 extern Mono *mono_image_loaded(const char *name);
 extern Mono *mono_class_from_name(Mono *image, const char *name_space, const char *name);
 extern Mono *mono_class_get_method_from_name(Mono *klass, const char *name, int param_count);
@@ -48,13 +51,15 @@ int PostMessage(void *hWnd, unsigned int Msg, int wParam, void *lParam)
 {
     static Mono *post;
     Mono *exc = NULL;
-    mono_thread_attach(mono_get_root_domain());
+    void *dummy, *cookie = mono_threads_attach_coop(mono_get_root_domain(), &dummy);
     if (!post) post = mono_class_get_method_from_name(forms_class("XplatUI"), "PostMessage", 4);
     intptr_t w = wParam;
     int msg = (int)Msg;
     void *args[] = { &hWnd, &msg, &w, &lParam };
     Mono *result = mono_runtime_invoke(post, NULL, args, &exc);
-    return !exc && result && *(unsigned char *)mono_object_unbox(result);
+    int posted = !exc && result && *(unsigned char *)mono_object_unbox(result);
+    mono_threads_detach_coop(cookie, &dummy);
+    return posted;
 }
 
 /* The keys the hook reports, as X keysyms and as Windows virtual-key codes. */
@@ -90,7 +95,6 @@ static void *poll_keyboard(void *unused)
     (void)unused;
     Display *display = XOpenDisplay(NULL);
     if (!display) return NULL;
-    mono_thread_attach(mono_get_root_domain());
     KeyCode codes[KEY_COUNT];
     int down[KEY_COUNT] = { 0 };
     for (unsigned i = 0; i < KEY_COUNT; i++) codes[i] = XKeysymToKeycode(display, keys[i].sym);
@@ -110,8 +114,10 @@ static void *poll_keyboard(void *unused)
         }
         if (went_down) {
             Mono *exc = NULL;
+            void *dummy, *cookie = mono_threads_attach_coop(mono_get_root_domain(), &dummy);
             void *args[] = { mono_gchandle_get_target(ui_invoker) };
             mono_runtime_invoke(begin_invoke, mono_gchandle_get_target(ui_control), args, &exc);
+            mono_threads_detach_coop(cookie, &dummy);
         }
         usleep(2000);
     }
@@ -144,7 +150,12 @@ int SetWindowsHookEx(int idHook, HOOKPROC lpfn, void *hInstance, int threadId)
 {
     (void)hInstance; (void)threadId;
     if (idHook != WH_KEYBOARD_LL || !lpfn) return 0;
-    if (!begin_invoke && !start_polling()) return 0;
+    if (!begin_invoke) {
+        void *dummy, *cookie = mono_threads_attach_coop(mono_get_root_domain(), &dummy);
+        int started = start_polling();
+        mono_threads_detach_coop(cookie, &dummy);
+        if (!started) return 0;
+    }
     pthread_mutex_lock(&lock);
     hook_proc = lpfn;
     pending_count = 0;
