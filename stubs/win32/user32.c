@@ -8,9 +8,9 @@
  *   going down (C and the four arrows) is handed to the hook procedure on the thread that
  *   installed the hook, through its message loop (Control.BeginInvoke), never from the
  *   polling thread.
- * Mono's embedding API is exported by the mono executable that loads this library; each
- * call into it is made inside mono_threads_attach_coop/detach_coop, as Mono's hybrid
- * suspend needs for code that P/Invoke or a native thread runs.
+ * Mono's embedding API is exported by the mono executable that loads this library. Calls
+ * into it from a P/Invoke are made inside mono_threads_attach_coop/detach_coop, as Mono's
+ * hybrid suspend needs.
  */
 #include <pthread.h>
 #include <stdint.h>
@@ -23,6 +23,9 @@ typedef struct _Mono Mono;
 extern Mono *mono_get_root_domain(void);
 extern void *mono_threads_attach_coop(Mono *domain, void **dummy);
 extern void mono_threads_detach_coop(void *cookie, void **dummy);
+extern Mono *mono_thread_attach(Mono *domain);
+extern Mono *mono_thread_current(void);
+extern void mono_thread_detach(Mono *thread);
 extern Mono *mono_image_loaded(const char *name);
 extern Mono *mono_class_from_name(Mono *image, const char *name_space, const char *name);
 extern Mono *mono_class_get_method_from_name(Mono *klass, const char *name, int param_count);
@@ -90,6 +93,21 @@ static void deliver_keys(void)
     }
 }
 
+/*
+ * A short thread, attached to Mono, asks the UI thread to take the keys. The polling thread
+ * itself never attaches: Mono would wait for it at exit, and it never ends.
+ */
+static void *post_keys(void *unused)
+{
+    Mono *exc = NULL;
+    (void)unused;
+    mono_thread_attach(mono_get_root_domain());
+    void *args[] = { mono_gchandle_get_target(ui_invoker) };
+    mono_runtime_invoke(begin_invoke, mono_gchandle_get_target(ui_control), args, &exc);
+    mono_thread_detach(mono_thread_current());
+    return NULL;
+}
+
 static void *poll_keyboard(void *unused)
 {
     (void)unused;
@@ -97,6 +115,9 @@ static void *poll_keyboard(void *unused)
     if (!display) return NULL;
     KeyCode codes[KEY_COUNT];
     int down[KEY_COUNT] = { 0 };
+    pthread_attr_t post_attr;   /* Mono reaps the short threads at exit: left joinable, on small stacks */
+    pthread_attr_init(&post_attr);
+    pthread_attr_setstacksize(&post_attr, 1 << 20);
     for (unsigned i = 0; i < KEY_COUNT; i++) codes[i] = XKeysymToKeycode(display, keys[i].sym);
     for (;;) {
         char map[32];
@@ -113,11 +134,8 @@ static void *poll_keyboard(void *unused)
             down[i] = now;
         }
         if (went_down) {
-            Mono *exc = NULL;
-            void *dummy, *cookie = mono_threads_attach_coop(mono_get_root_domain(), &dummy);
-            void *args[] = { mono_gchandle_get_target(ui_invoker) };
-            mono_runtime_invoke(begin_invoke, mono_gchandle_get_target(ui_control), args, &exc);
-            mono_threads_detach_coop(cookie, &dummy);
+            pthread_t thread;
+            pthread_create(&thread, &post_attr, post_keys, NULL);
         }
         usleep(2000);
     }
