@@ -25,8 +25,7 @@ namespace ActiveXLibrary.Tests
             Thread thread = new Thread(() =>
             {
                 control = new Control();
-                control.CreateControl();
-                IntPtr handle = control.Handle;
+                control.Handle.ToString();   // 在本线程上创建句柄，Invoke 由此线程执行
                 ready.Set();
                 Application.Run();
             }) { IsBackground = true };
