@@ -120,6 +120,7 @@ namespace ActiveXLibrary
 
         protected override void Dispose(bool disposing)
         {
+            CloseRecord();
             base.Dispose(disposing);
         }
 

@@ -343,25 +343,25 @@ namespace ActiveXLibrary
                 case UploadCore.Custom_UpdateProgress:
                     {
                         UploadCore.UpdateProgressStruct UpdateProgressStructObject = (UploadCore.UpdateProgressStruct)Marshal.PtrToStructure(m.LParam, typeof(UploadCore.UpdateProgressStruct));
-                        CallJS(string.Format("ActiveXJS.UploadObject.UpdateItemProgress('{0}','{1}','{2}')", UpdateProgressStructObject.OperationID, UpdateProgressStructObject.ItemID, UpdateProgressStructObject.ProgressValue.ToString("0.00")));
+                        CallJS(string.Format("ActiveXJS.UploadObject.UpdateItemProgress('{0}','{1}','{2}')", EscapeJS(UpdateProgressStructObject.OperationID), EscapeJS(UpdateProgressStructObject.ItemID), UpdateProgressStructObject.ProgressValue.ToString("0.00")));
                         break;
                     }
                 case UploadCore.Custom_UpdateRemainTime:
                     {
                         UploadCore.UpdateRemainTimeStruct UpdateRemainTimeStructObject = (UploadCore.UpdateRemainTimeStruct)Marshal.PtrToStructure(m.LParam, typeof(UploadCore.UpdateRemainTimeStruct));
-                        CallJS(string.Format("ActiveXJS.UploadObject.UpdateItemRemainTime('{0}','{1}','{2}')", UpdateRemainTimeStructObject.OperationID, UpdateRemainTimeStructObject.ItemID, UpdateRemainTimeStructObject.RemainTime));
+                        CallJS(string.Format("ActiveXJS.UploadObject.UpdateItemRemainTime('{0}','{1}','{2}')", EscapeJS(UpdateRemainTimeStructObject.OperationID), EscapeJS(UpdateRemainTimeStructObject.ItemID), UpdateRemainTimeStructObject.RemainTime));
                         break;
                     }
                 case UploadCore.Custom_UpdateMessage:
                     {
                         UploadCore.UpdateMessageStruct UpdateMessageStructObject = (UploadCore.UpdateMessageStruct)Marshal.PtrToStructure(m.LParam, typeof(UploadCore.UpdateMessageStruct));
-                        CallJS(string.Format("ActiveXJS.UploadObject.UpdateItemMessage('{0}','{1}','{2}')", UpdateMessageStructObject.OperationID, UpdateMessageStructObject.ItemID, EscapeJS(UpdateMessageStructObject.Message)));
+                        CallJS(string.Format("ActiveXJS.UploadObject.UpdateItemMessage('{0}','{1}','{2}')", EscapeJS(UpdateMessageStructObject.OperationID), EscapeJS(UpdateMessageStructObject.ItemID), EscapeJS(UpdateMessageStructObject.Message)));
                         break;
                     }
                 case UploadCore.Custom_UpdateFinish:
                     {
                         UploadCore.UpdateMessageStruct UpdateMessageStructObject = (UploadCore.UpdateMessageStruct)Marshal.PtrToStructure(m.LParam, typeof(UploadCore.UpdateMessageStruct));
-                        CallJS(string.Format("ActiveXJS.UploadObject.UpdateItemFinish('{0}','{1}')", UpdateMessageStructObject.OperationID, UpdateMessageStructObject.ItemID));
+                        CallJS(string.Format("ActiveXJS.UploadObject.UpdateItemFinish('{0}','{1}')", EscapeJS(UpdateMessageStructObject.OperationID), EscapeJS(UpdateMessageStructObject.ItemID)));
                         break;
                     }
                 default:

@@ -40,16 +40,16 @@ namespace ActiveXLibrary
             base.OnPaint(e);
             Graphics graphics = e.Graphics;
 
-            LinearGradientBrush linearGradientBrush = new LinearGradientBrush(graphics.ClipBounds.Location, new PointF(graphics.ClipBounds.Right,graphics.ClipBounds.Location.Y), Color.FromArgb(180, 195, 155), Color.FromArgb(245, 172, 157));
+            LinearGradientBrush linearGradientBrush = new LinearGradientBrush(this.ClientRectangle.Location, new PointF(this.ClientRectangle.Right,this.ClientRectangle.Location.Y), Color.FromArgb(180, 195, 155), Color.FromArgb(245, 172, 157));
             // 画背景
-            graphics.FillRectangle(linearGradientBrush, graphics.ClipBounds);
+            graphics.FillRectangle(linearGradientBrush, this.ClientRectangle);
             // 画文字
             Font font = new Font("宋体", 30, FontStyle.Bold);
             var sbrush = new SolidBrush(Color.White);
             StringFormat stringFormat = new StringFormat();
             stringFormat.Alignment = StringAlignment.Center;
             stringFormat.FormatFlags = StringFormatFlags.DirectionVertical;
-            graphics.DrawString("关闭截图", font, sbrush, graphics.ClipBounds, stringFormat);
+            graphics.DrawString("关闭截图", font, sbrush, this.ClientRectangle, stringFormat);
             linearGradientBrush.Dispose();
             font.Dispose();
             sbrush.Dispose();

@@ -317,10 +317,10 @@ namespace ActiveXLibrary
         /// </summary>
         public Point GetRectanglePoint(int x, int y)
         {
-            if (x < screen.Bounds.X) x = screen.Bounds.X;
-            if (x > screen.Bounds.Right - CatRect.Rect.Width) x = screen.Bounds.Right - CatRect.Rect.Width;
-            if (y < screen.Bounds.Y) y = screen.Bounds.Y;
-            if (y > screen.Bounds.Bottom - CatRect.Rect.Height) y = screen.Bounds.Bottom - CatRect.Rect.Height;
+            if (x < 0) x = 0;
+            if (x > screen.Bounds.Width - CatRect.Rect.Width) x = screen.Bounds.Width - CatRect.Rect.Width;
+            if (y < 0) y = 0;
+            if (y > screen.Bounds.Height - CatRect.Rect.Height) y = screen.Bounds.Height - CatRect.Rect.Height;
 
             return new Point(x, y);
         }
@@ -372,13 +372,14 @@ namespace ActiveXLibrary
 
             OriginalScreen = new Bitmap(screen.Bounds.Width, screen.Bounds.Height);
             Graphics gScreen = Graphics.FromImage((Image)OriginalScreen);
-            gScreen.CopyFromScreen(new Point(0, 0), new Point(0, 0), screen.Bounds.Size);
+            gScreen.CopyFromScreen(screen.Bounds.Location, new Point(0, 0), screen.Bounds.Size);
 
             //创建黑色遮罩
             MaskScreen = (Bitmap)OriginalScreen.Clone();
+            gScreen.Dispose();
             gScreen = Graphics.FromImage((Image)MaskScreen);
             SolidBrush bs = new SolidBrush(Color.FromArgb(150, 1, 1, 1));
-            gScreen.FillRectangle(bs, screen.Bounds);
+            gScreen.FillRectangle(bs, new Rectangle(new Point(0, 0), screen.Bounds.Size));
 
             //释放
             bs.Dispose();

@@ -69,7 +69,10 @@ namespace ActiveXLibrary
                 _OperationQueue.OperationName = OperationName;
                 _OperationQueue.OperationDate = GetServerDateTime();  
                 _OperationQueue.ItemQueueList = new List<ItemQueue>();
-                OperationQueueList.Add(_OperationQueue);
+                lock (OperationQueueList)
+                {
+                    OperationQueueList.Add(_OperationQueue);
+                }
                 SaveHistoryFile();
             }
             
@@ -104,7 +107,10 @@ namespace ActiveXLibrary
                     _BurstThread.BurstRead = _BurstThread.BurstStart;
                     _ItemQueue.BurstThreadList.Add(_BurstThread);
                 }
-                _OperationQueue.ItemQueueList.Add(_ItemQueue);
+                lock (OperationQueueList)
+                {
+                    _OperationQueue.ItemQueueList.Add(_ItemQueue);
+                }
                 SaveHistoryFile();
             }
             _ItemQueue.ActiveXHandle = Handle;
@@ -196,9 +202,11 @@ namespace ActiveXLibrary
                             }
                             else
                             {
+                                _paramFileQueue.Status = UploadStatus.Failed;
                                 _paramFileQueue.Message = _result.msg;
                                 SaveHistoryFile();
                                 CallMessage(_paramFileQueue, _result.msg);
+                                return;
                             }
                         }
 
@@ -341,7 +349,7 @@ namespace ActiveXLibrary
             TimeSpan _RemainTime = new TimeSpan();
             foreach (BurstThread _BurstThread in itemQueue.BurstThreadList)
             {
-                _RemainTime = _RemainTime + TimeSpan.FromMilliseconds(Math.Abs(_BurstThread.BurstEnd - _BurstThread.BurstRead) * _BurstThread.BurstTime);
+                _RemainTime = TimeSpan.FromMilliseconds(Math.Max(_RemainTime.TotalMilliseconds, Math.Abs(_BurstThread.BurstEnd - _BurstThread.BurstRead) * _BurstThread.BurstTime));
             }
             return string.Format("{0}_{1}_{2}_{3}", _RemainTime.Days >= 10 ? 11 : _RemainTime.Days + 1, _RemainTime.Hours, _RemainTime.Minutes, _RemainTime.Seconds);
         }
@@ -362,6 +370,7 @@ namespace ActiveXLibrary
         /// </summary>
         public static void SaveHistoryFile()
         {
+            lock (OperationQueueList)
             lock (historyfile_object)
             {
                 File.WriteAllText(HistoryFilePath, Common.AESEncrypt(JsonConvert.SerializeObject(OperationQueueList)), Encoding.UTF8);

@@ -37,8 +37,9 @@ namespace ActiveXLibrary.Tests
             Rectangle bounds = Screen.PrimaryScreen.Bounds;
             ScreenCore core = NewCore(new Rectangle(10, 10, 100, 50));
 
-            Assert.Equal(new Point(bounds.X, bounds.Y), core.GetRectanglePoint(bounds.X - 5, bounds.Y - 5));
-            Assert.Equal(new Point(bounds.Right - 100, bounds.Bottom - 50), core.GetRectanglePoint(bounds.Right, bounds.Bottom));
+            // 截图框的坐标是截图窗体（即屏幕图片）上的坐标
+            Assert.Equal(new Point(0, 0), core.GetRectanglePoint(-5, -5));
+            Assert.Equal(new Point(bounds.Width - 100, bounds.Height - 50), core.GetRectanglePoint(bounds.Width, bounds.Height));
             Assert.Equal(new Point(20, 30), core.GetRectanglePoint(20, 30));
         }
     }

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using ActiveXHost;
@@ -165,7 +166,71 @@ namespace ActiveXLibrary.Tests
         }
 
         [Fact]
-        public void ServerThatDoesNotAnswerLeavesTheErrorInTheItemsMessage()
+        public void FilesAddedWhileTheHistoryIsSavedLeaveItWhole()
+        {
+            PageForm page = Ui.OpenPage();
+            IntPtr handle = Ui.Run(() => { page.Upload.SetServerPath(ServerPath); return page.Upload.Handle; });
+            string path = NewFile(1000);
+            string op = Guid.NewGuid().ToString();
+            UploadCore core = new UploadCore();
+            int errors = 0;
+            bool adding = true;
+            // 上传线程每传完一块就保存历史，同时页面加入新文件（随即暂停，不等它们上传）
+            Thread saving = new Thread(() =>
+            {
+                while (Volatile.Read(ref adding))
+                {
+                    try { UploadCore.SaveHistoryFile(); }
+                    catch (Exception) { errors++; }
+                    Thread.Sleep(1);
+                }
+            });
+            saving.Start();
+            for (int i = 0; i < 100; i++)
+            {
+                string itemId = Guid.NewGuid().ToString();
+                core.Upload(handle, op, "测试", itemId, path, "tests", 1);
+                page.Upload.SuspendContinue(op, itemId, "false");
+            }
+            Volatile.Write(ref adding, false);
+            saving.Join();
+            Assert.Equal(0, errors);
+            Assert.Equal("ok", Ui.Run(() => page.Upload.ClearHistory(op)));
+        }
+
+        private static int refusedRequests;
+
+        /// <summary>
+        /// A server that answers every request with code 507, counting them in refusedRequests.
+        /// </summary>
+        private static HttpListener StartRefusingServer(int port)
+        {
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            byte[] answer = Encoding.UTF8.GetBytes(Common.AESEncrypt("{\"code\":507,\"msg\":\"磁盘空间不足\"}"));
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        Interlocked.Increment(ref refusedRequests);
+                        context.Response.OutputStream.Write(answer, 0, answer.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                    // 关闭后结束
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void ServerThatDoesNotAnswerOrRefusesABurstLeavesTheErrorInTheItemsMessage()
         {
             PageForm page = Ui.OpenPage();
             string path = NewFile(BurstSize * 10);
@@ -181,6 +246,17 @@ namespace ActiveXLibrary.Tests
             Assert.Equal(message, Field(ListedItem(page, op), 8));
             Ui.Run(() => { page.Upload.ClearMessage(op, itemId); return 0; });
             Assert.Equal("", Field(ListedItem(page, op), 8));
+
+            // 服务器拒收文件块：该项失败，线程不再重发
+            int port = FreePort();
+            HttpListener refusing = StartRefusingServer(port);
+            Ui.Run(() => page.Upload.SetServerPath("http://127.0.0.1:" + port));
+            Ui.Run(() => page.Upload.SuspendContinue(op, itemId, "true"));
+            Ui.WaitForScript("UpdateItemMessage('" + op + "','" + itemId + "','磁盘空间不足')");
+            Thread.Sleep(1000);
+            refusing.Close();
+            Assert.Equal(1, refusedRequests);
+            Assert.Equal("Failed", Field(ListedItem(page, op), 7));
         }
     }
 }
