@@ -210,33 +210,37 @@ namespace ActiveXLibrary
                             }
                         }
 
-                        if (_paramFileQueue.BurstThreadList.Count(a => a.BurstRead > a.BurstEnd) == _paramFileQueue.BurstThreadList.Count)
+                        //同一文件的线程依次检查，只有第一个发送完成请求
+                        lock (_paramFileQueue)
                         {
-                            NameValueCollection _keyvalues = new NameValueCollection();
-                            _keyvalues.Add("HandlerType", "Finish");
-                            _keyvalues.Add("ItemID", _paramFileQueue.ItemID);
-                            _keyvalues.Add("FileMD5", _paramFileQueue.LocalFileDataMD5);
-                            _keyvalues.Add("FileName",string.Format("{0}_{1}", _paramFileQueue.ItemID, _paramFileQueue.LocalFileName));
-                            _keyvalues.Add("SaveFilePath", _paramFileQueue.SaveFilePath);
-                            RequestResponse _result = JsonConvert.DeserializeObject<RequestResponse>(Common.AESDecrypt(Common.HttpPostData(Server, _keyvalues, Encoding.UTF8)));
-                            if (_result.code == 100)
+                            if (_paramFileQueue.Status != UploadStatus.Finish && _paramFileQueue.BurstThreadList.Count(a => a.BurstRead > a.BurstEnd) == _paramFileQueue.BurstThreadList.Count)
                             {
-                                _paramFileQueue.Status = UploadStatus.Finish;
-                                SaveHistoryFile();
-                                UpdateMessageStruct _UpdateMessageStruct = new UpdateMessageStruct();
-                                _UpdateMessageStruct.OperationID = _paramFileQueue.OperationID;
-                                _UpdateMessageStruct.ItemID = _paramFileQueue.ItemID;
-                                _UpdateMessageStruct.Message = _result.msg;
-                                IntPtr FinishStructPtr = IntPtr.Zero;
-                                FinishStructPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(UpdateMessageStruct)));
-                                Marshal.StructureToPtr(_UpdateMessageStruct, FinishStructPtr, true);
-                                PostMessage(_paramFileQueue.ActiveXHandle, (uint)Custom_UpdateFinish, (int)0, FinishStructPtr);
-                            }
-                            else
-                            {
-                                _paramFileQueue.Message = _result.code + " " + _result.msg;
-                                SaveHistoryFile();
-                                CallMessage(_paramFileQueue, _result.code + " " + _result.msg);
+                                NameValueCollection _keyvalues = new NameValueCollection();
+                                _keyvalues.Add("HandlerType", "Finish");
+                                _keyvalues.Add("ItemID", _paramFileQueue.ItemID);
+                                _keyvalues.Add("FileMD5", _paramFileQueue.LocalFileDataMD5);
+                                _keyvalues.Add("FileName",string.Format("{0}_{1}", _paramFileQueue.ItemID, _paramFileQueue.LocalFileName));
+                                _keyvalues.Add("SaveFilePath", _paramFileQueue.SaveFilePath);
+                                RequestResponse _result = JsonConvert.DeserializeObject<RequestResponse>(Common.AESDecrypt(Common.HttpPostData(Server, _keyvalues, Encoding.UTF8)));
+                                if (_result.code == 100)
+                                {
+                                    _paramFileQueue.Status = UploadStatus.Finish;
+                                    SaveHistoryFile();
+                                    UpdateMessageStruct _UpdateMessageStruct = new UpdateMessageStruct();
+                                    _UpdateMessageStruct.OperationID = _paramFileQueue.OperationID;
+                                    _UpdateMessageStruct.ItemID = _paramFileQueue.ItemID;
+                                    _UpdateMessageStruct.Message = _result.msg;
+                                    IntPtr FinishStructPtr = IntPtr.Zero;
+                                    FinishStructPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(UpdateMessageStruct)));
+                                    Marshal.StructureToPtr(_UpdateMessageStruct, FinishStructPtr, true);
+                                    PostMessage(_paramFileQueue.ActiveXHandle, (uint)Custom_UpdateFinish, (int)0, FinishStructPtr);
+                                }
+                                else
+                                {
+                                    _paramFileQueue.Message = _result.code + " " + _result.msg;
+                                    SaveHistoryFile();
+                                    CallMessage(_paramFileQueue, _result.code + " " + _result.msg);
+                                }
                             }
                         }
 
