@@ -130,7 +130,7 @@ namespace ActiveXLibrary
             openFileDialog1.RestoreDirectory = true;
             openFileDialog1.Title = "请选择文件";
             openFileDialog1.FileName = "";
-            openFileDialog1.Multiselect = openType == OpenTypes.Multiple ? true : false;
+            openFileDialog1.Multiselect = openType == OpenTypes.Multiple;
             if (openFileDialog1.ShowDialog() == DialogResult.OK)
             {
                 foreach (string fileName in openFileDialog1.FileNames)
@@ -147,7 +147,7 @@ namespace ActiveXLibrary
                          EscapeJS(Path.GetFileName(fileName)),
                          EscapeJS(fileName),
                          Common.GetFileSize(LocalFileSize),
-                         (0).ToString(),
+                         "0",
                          UploadStatus.Upload.ToString(),
                          string.Empty));
                 }

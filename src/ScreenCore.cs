@@ -371,13 +371,13 @@ namespace ActiveXLibrary
             DisposeImage(true, true);
 
             OriginalScreen = new Bitmap(screen.Bounds.Width, screen.Bounds.Height);
-            Graphics gScreen = Graphics.FromImage((Image)OriginalScreen);
+            Graphics gScreen = Graphics.FromImage(OriginalScreen);
             gScreen.CopyFromScreen(screen.Bounds.Location, new Point(0, 0), screen.Bounds.Size);
 
             //创建黑色遮罩
             MaskScreen = (Bitmap)OriginalScreen.Clone();
             gScreen.Dispose();
-            gScreen = Graphics.FromImage((Image)MaskScreen);
+            gScreen = Graphics.FromImage(MaskScreen);
             SolidBrush bs = new SolidBrush(Color.FromArgb(150, 1, 1, 1));
             gScreen.FillRectangle(bs, new Rectangle(new Point(0, 0), screen.Bounds.Size));
 
@@ -385,7 +385,7 @@ namespace ActiveXLibrary
             bs.Dispose();
             gScreen.Dispose();
 
-            screenForm.BackgroundImage = (Image)this.MaskScreen;
+            screenForm.BackgroundImage = this.MaskScreen;
             screenForm.Location = screen.Bounds.Location;
             screenForm.Size = screen.Bounds.Size;
 

@@ -170,10 +170,9 @@ namespace ActiveXLibrary
                                 _UpdateProgressStruct.OperationID = _paramFileQueue.OperationID;
                                 _UpdateProgressStruct.ItemID = _paramFileQueue.ItemID;
                                 _UpdateProgressStruct.ProgressValue = GetProgressValue(_paramFileQueue);
-                                IntPtr structPtr = IntPtr.Zero;
-                                structPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(UpdateProgressStruct)));
+                                IntPtr structPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(UpdateProgressStruct)));
                                 Marshal.StructureToPtr(_UpdateProgressStruct, structPtr, true);
-                                PostMessage(_paramFileQueue.ActiveXHandle, (uint)Custom_UpdateProgress, (int)0, structPtr);
+                                PostMessage(_paramFileQueue.ActiveXHandle, (uint)Custom_UpdateProgress, 0, structPtr);
 
                                 cutNumber++;
                                 if (cutNumber % 5 == 0)
@@ -190,10 +189,9 @@ namespace ActiveXLibrary
                                         _UpdateRemainTimeStruct.OperationID = _paramFileQueue.OperationID;
                                         _UpdateRemainTimeStruct.ItemID = _paramFileQueue.ItemID;
                                         _UpdateRemainTimeStruct.RemainTime = GetUpdateRemainTime(_paramFileQueue);
-                                        IntPtr structRemainTimePtr = IntPtr.Zero;
-                                        structRemainTimePtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(UpdateRemainTimeStruct)));
+                                        IntPtr structRemainTimePtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(UpdateRemainTimeStruct)));
                                         Marshal.StructureToPtr(_UpdateRemainTimeStruct, structRemainTimePtr, true);
-                                        PostMessage(_paramFileQueue.ActiveXHandle, (uint)Custom_UpdateRemainTime, (int)0, structRemainTimePtr);
+                                        PostMessage(_paramFileQueue.ActiveXHandle, (uint)Custom_UpdateRemainTime, 0, structRemainTimePtr);
                                         _paramFileQueue.BurstThreadList[_argIndex].BurstTime = sw.ElapsedMilliseconds;
                                     }
                                 }
@@ -230,10 +228,9 @@ namespace ActiveXLibrary
                                     _UpdateMessageStruct.OperationID = _paramFileQueue.OperationID;
                                     _UpdateMessageStruct.ItemID = _paramFileQueue.ItemID;
                                     _UpdateMessageStruct.Message = _result.msg;
-                                    IntPtr FinishStructPtr = IntPtr.Zero;
-                                    FinishStructPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(UpdateMessageStruct)));
+                                    IntPtr FinishStructPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(UpdateMessageStruct)));
                                     Marshal.StructureToPtr(_UpdateMessageStruct, FinishStructPtr, true);
-                                    PostMessage(_paramFileQueue.ActiveXHandle, (uint)Custom_UpdateFinish, (int)0, FinishStructPtr);
+                                    PostMessage(_paramFileQueue.ActiveXHandle, (uint)Custom_UpdateFinish, 0, FinishStructPtr);
                                 }
                                 else
                                 {
@@ -299,10 +296,9 @@ namespace ActiveXLibrary
             _UpdateMessageStruct.OperationID = fileQueue.OperationID;
             _UpdateMessageStruct.ItemID = fileQueue.ItemID;
             _UpdateMessageStruct.Message = message;
-            IntPtr structPtr = IntPtr.Zero;
-            structPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(UpdateMessageStruct)));
+            IntPtr structPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(UpdateMessageStruct)));
             Marshal.StructureToPtr(_UpdateMessageStruct, structPtr, true);
-            PostMessage(fileQueue.ActiveXHandle, (uint)Custom_UpdateMessage, (int)0, structPtr);
+            PostMessage(fileQueue.ActiveXHandle, (uint)Custom_UpdateMessage, 0, structPtr);
         }
 
         public struct UpdateProgressStruct
