@@ -141,7 +141,7 @@ namespace ActiveXLibrary
             try
             {
                 this.CallBackFunctionName = string.Empty;
-                screenCore.ColseScreen();
+                screenCore.CloseScreen();
                 return "ok";
             }
             catch (Exception ex)

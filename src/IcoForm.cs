@@ -112,7 +112,7 @@ namespace ActiveXLibrary
                 // 把回调的名称去掉
                 screenCore.activeXScreen.CallBackFunctionName = string.Empty;
                 // 关闭截图窗体
-                screenCore.ColseScreen();
+                screenCore.CloseScreen();
             }
         }
 

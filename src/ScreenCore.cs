@@ -343,7 +343,7 @@ namespace ActiveXLibrary
         /// <summary>
         /// 关闭截图
         /// </summary>
-        public void ColseScreen()
+        public void CloseScreen()
         {
             this.CatRect = null;
 
