@@ -52,15 +52,15 @@ namespace ActiveXLibrary
         /// <summary>
         /// 边框
         /// </summary>
-        public int CatBoder = 1;
+        public int CatBorder = 1;
         /// <summary>
         /// 边框颜色
         /// </summary>
-        public Color CatBodeColor = Color.YellowGreen;
+        public Color CatBorderColor = Color.YellowGreen;
         /// <summary>
         /// 边框四角小方块的直径
         /// </summary>
-        public int CatBoderDotMargin = 3;
+        public int CatBorderDotMargin = 3;
         /// <summary>
         /// 图像矩形
         /// </summary>
@@ -153,16 +153,16 @@ namespace ActiveXLibrary
         /// </summary>
         public void InitializeRectangleDot()
         {
-            int doubleDotMargin = CatBoderDotMargin * 2;
+            int doubleDotMargin = CatBorderDotMargin * 2;
 
-            CatRect.TopLeftRect = new Rectangle(CatRect.Rect.X - CatBoderDotMargin, CatRect.Rect.Y - CatBoderDotMargin, doubleDotMargin, doubleDotMargin);
-            CatRect.TopMiddleRect = new Rectangle(CatRect.Rect.X + CatRect.Rect.Width / 2 - CatBoderDotMargin, CatRect.Rect.Y - CatBoderDotMargin, doubleDotMargin, doubleDotMargin);
-            CatRect.TopRightRect = new Rectangle(CatRect.Rect.Right - CatBoderDotMargin, CatRect.Rect.Y - CatBoderDotMargin, doubleDotMargin, doubleDotMargin);
-            CatRect.BottomLeftRect = new Rectangle(CatRect.Rect.X - CatBoderDotMargin, CatRect.Rect.Bottom - CatBoderDotMargin, doubleDotMargin, doubleDotMargin);
-            CatRect.BottomMiddleRect = new Rectangle(CatRect.Rect.X + CatRect.Rect.Width / 2 - CatBoderDotMargin, CatRect.Rect.Bottom - CatBoderDotMargin, doubleDotMargin, doubleDotMargin);
-            CatRect.BottomRightRect = new Rectangle(CatRect.Rect.Right - CatBoderDotMargin, CatRect.Rect.Bottom - CatBoderDotMargin, doubleDotMargin, doubleDotMargin);
-            CatRect.MiddleLeftRect = new Rectangle(CatRect.Rect.X - CatBoderDotMargin, CatRect.Rect.Y + CatRect.Rect.Height / 2 - CatBoderDotMargin, doubleDotMargin, doubleDotMargin);
-            CatRect.MiddleRightRect = new Rectangle(CatRect.Rect.Right - CatBoderDotMargin, CatRect.Rect.Y + CatRect.Rect.Height / 2 - CatBoderDotMargin, doubleDotMargin, doubleDotMargin);
+            CatRect.TopLeftRect = new Rectangle(CatRect.Rect.X - CatBorderDotMargin, CatRect.Rect.Y - CatBorderDotMargin, doubleDotMargin, doubleDotMargin);
+            CatRect.TopMiddleRect = new Rectangle(CatRect.Rect.X + CatRect.Rect.Width / 2 - CatBorderDotMargin, CatRect.Rect.Y - CatBorderDotMargin, doubleDotMargin, doubleDotMargin);
+            CatRect.TopRightRect = new Rectangle(CatRect.Rect.Right - CatBorderDotMargin, CatRect.Rect.Y - CatBorderDotMargin, doubleDotMargin, doubleDotMargin);
+            CatRect.BottomLeftRect = new Rectangle(CatRect.Rect.X - CatBorderDotMargin, CatRect.Rect.Bottom - CatBorderDotMargin, doubleDotMargin, doubleDotMargin);
+            CatRect.BottomMiddleRect = new Rectangle(CatRect.Rect.X + CatRect.Rect.Width / 2 - CatBorderDotMargin, CatRect.Rect.Bottom - CatBorderDotMargin, doubleDotMargin, doubleDotMargin);
+            CatRect.BottomRightRect = new Rectangle(CatRect.Rect.Right - CatBorderDotMargin, CatRect.Rect.Bottom - CatBorderDotMargin, doubleDotMargin, doubleDotMargin);
+            CatRect.MiddleLeftRect = new Rectangle(CatRect.Rect.X - CatBorderDotMargin, CatRect.Rect.Y + CatRect.Rect.Height / 2 - CatBorderDotMargin, doubleDotMargin, doubleDotMargin);
+            CatRect.MiddleRightRect = new Rectangle(CatRect.Rect.Right - CatBorderDotMargin, CatRect.Rect.Y + CatRect.Rect.Height / 2 - CatBorderDotMargin, doubleDotMargin, doubleDotMargin);
         }
 
         /// <summary>

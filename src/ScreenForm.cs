@@ -35,11 +35,11 @@ namespace ActiveXLibrary
             ImageRectangle catRect = screenCore.CatRect;
             Graphics graphics = e.Graphics;
             graphics.DrawImage(screenCore.OriginalScreen, catRect.Rect, catRect.Rect, GraphicsUnit.Pixel);
-            using (Pen pen = new Pen(screenCore.CatBodeColor, screenCore.CatBoder))
+            using (Pen pen = new Pen(screenCore.CatBorderColor, screenCore.CatBorder))
             {
                 graphics.DrawRectangle(pen, catRect.Rect);
             }
-            using (SolidBrush brush = new SolidBrush(screenCore.CatBodeColor))
+            using (SolidBrush brush = new SolidBrush(screenCore.CatBorderColor))
             {
                 graphics.FillRectangles(brush, new Rectangle[] { catRect.TopLeftRect, catRect.TopMiddleRect, catRect.TopRightRect, catRect.BottomLeftRect, catRect.BottomMiddleRect, catRect.BottomRightRect, catRect.MiddleLeftRect, catRect.MiddleRightRect });
             }
