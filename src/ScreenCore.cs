@@ -33,7 +33,7 @@ namespace ActiveXLibrary
         /// <summary>
         /// Hook鼠标键盘操作对象
         /// </summary>
-        public HookUilt HookObject = null;
+        public HookUtil HookObject = null;
 
         /// <summary>
         /// 截图所在屏幕
@@ -76,7 +76,7 @@ namespace ActiveXLibrary
 
             icoForm = new IcoForm(this);
             screenForm = new ScreenForm(this);
-            HookObject = new HookUilt();
+            HookObject = new HookUtil();
             HookObject.KeyDownHandler += new KeyEventHandler(Screen_KeyDown);
         }
 

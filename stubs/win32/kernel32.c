@@ -1,6 +1,6 @@
 /*
  * Stand-in for kernel32.dll under Mono (libkernel32.so): only GetModuleHandle, which
- * HookUilt passes to SetWindowsHookEx. Mono maps "kernel32.dll" to itself, so
+ * HookUtil passes to SetWindowsHookEx. Mono maps "kernel32.dll" to itself, so
  * ActiveXLibrary.dll.config maps it here.
  */
 #include <dlfcn.h>

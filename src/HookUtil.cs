@@ -7,7 +7,7 @@ using System.Windows.Forms;
 namespace ActiveXLibrary
 {
     [System.ComponentModel.Description("消息钩子")]
-    public class HookUilt
+    public class HookUtil
     {
         private int keyHookStatus = 0;   //声明键盘钩子状态:0已卸载；1已加载;
         private const int WH_KEYBOARD_LL = 13;   //键盘
