@@ -34,15 +34,15 @@ namespace ActiveXLibrary
         public void StartRecord()
         {
             mciSendString("close myrecord", "", 0, 0);
-            int a = mciSendString("open new type WAVEAudio alias myrecord", "", 0, 0);
-            if (a!=0)
+            int error = mciSendString("open new type WAVEAudio alias myrecord", "", 0, 0);
+            if (error != 0)
             {
-                throw new Exception(a.ToString());
+                throw new Exception(error.ToString());
             }
-            a = mciSendString("record myrecord", "", 0, 0);
-            if (a != 0)
+            error = mciSendString("record myrecord", "", 0, 0);
+            if (error != 0)
             {
-                throw new Exception(a.ToString());
+                throw new Exception(error.ToString());
             }
             RecordStatus = RecordStatus.Record;
             
@@ -55,10 +55,10 @@ namespace ActiveXLibrary
         /// </summary>
         public void PauseRecord()
         {
-            int a = mciSendString("pause myrecord", "", 0, 0);
-            if (a != 0)
+            int error = mciSendString("pause myrecord", "", 0, 0);
+            if (error != 0)
             {
-                throw new Exception(a.ToString());
+                throw new Exception(error.ToString());
             }
             RecordStatus = RecordStatus.Pause;
         }
@@ -68,10 +68,10 @@ namespace ActiveXLibrary
         /// </summary>
         public void ResumeRecord()
         {
-            int a = mciSendString("resume  myrecord", "", 0, 0);
-            if (a != 0)
+            int error = mciSendString("resume  myrecord", "", 0, 0);
+            if (error != 0)
             {
-                throw new Exception(a.ToString());
+                throw new Exception(error.ToString());
             }
             RecordStatus = RecordStatus.Record;
         }
@@ -83,10 +83,10 @@ namespace ActiveXLibrary
         public void SaveRecord(string pathFile)
         {
             PauseRecord();
-            int a = mciSendString($"save myrecord \"{pathFile}\" ", "", 0, 0);
-            if (a != 0)
+            int error = mciSendString($"save myrecord \"{pathFile}\" ", "", 0, 0);
+            if (error != 0)
             {
-                throw new Exception(a.ToString());
+                throw new Exception(error.ToString());
             }
             // 关闭录音
             CloseRecord();
@@ -97,10 +97,10 @@ namespace ActiveXLibrary
         /// </summary>
         public void CloseRecord()
         {
-            int a = mciSendString("close myrecord", "", 0, 0);
-            if (a != 0)
+            int error = mciSendString("close myrecord", "", 0, 0);
+            if (error != 0)
             {
-                throw new Exception(a.ToString());
+                throw new Exception(error.ToString());
             }
             RecordStatus = RecordStatus.Close;
         }
